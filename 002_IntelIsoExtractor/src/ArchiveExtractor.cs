@@ -1,5 +1,6 @@
 using DiscUtils;
 using DiscUtils.Iso9660;
+using DiscUtils.Streams;
 using System;
 using System.Collections.Generic;
 using System.IO;
