@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using Intel.SoftwareManager.Core.DataProvider;
 using Intel.SoftwareManager.Core.Downloader;
-using Intel.SoftwareManager.Logging;
+using Intel.IsoExtractor;
 using Intel.SoftwareManager.Core.LocalStore;
 
 namespace Intel.SoftwareManager.Core

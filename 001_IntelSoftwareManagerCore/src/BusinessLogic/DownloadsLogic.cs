@@ -1,7 +1,7 @@
 using System;
 using Intel.SoftwareManager.Core.Data;
 using Intel.SoftwareManager.Core.LocalStore;
-using Intel.SoftwareManager.Logging;
+using Intel.IsoExtractor;
 
 namespace Intel.SoftwareManager.Core.BusinessLogic
 {

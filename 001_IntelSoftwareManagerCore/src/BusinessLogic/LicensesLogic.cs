@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Intel.SoftwareManager.Core.Data;
 using Intel.SoftwareManager.Core.LocalStore;
-using Intel.SoftwareManager.Logging;
+using Intel.IsoExtractor;
 
 namespace Intel.SoftwareManager.Core.BusinessLogic
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Intel.SoftwareManager.Core.Tools;
+using Intel.IsoExtractor;
 
 namespace Intel.SoftwareManager.Core.Data
 {
@@ -22,6 +22,7 @@ namespace Intel.SoftwareManager.Core.Data
             Warning,
             Expired,
             Expired12MAgo,
+            NotPresent,
         }
 
         public const string SNTypeACAD = "ACAD";

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Intel.SoftwareManager.Core.Tools;
+using Intel.IsoExtractor;
 
 namespace Intel.SoftwareManager.Core.Data
 {
@@ -66,7 +66,7 @@ namespace Intel.SoftwareManager.Core.Data
         /// </summary>
         public string DownloadSizeStr
         {
-            get { return Tools.Tools.ConvertBytesToGMKstring(_downloadSize); }
+            get { return Tools.ConvertBytesToGMKstring(_downloadSize); }
         }
 
         public string DownloadURL
