@@ -14,9 +14,22 @@ namespace Intel.IsoExtractor.Tests
     {
         public static readonly string[] ContentFiles = { @"docs\readme.txt", @"docs\sub\data.bin" };
 
+        private static readonly string Root = Path.Combine(Path.GetTempPath(), "isoextractor-tests");
+
+        /// <summary>
+        /// The folders of an earlier run go first.
+        /// </summary>
+        static TestIso()
+        {
+            if (Directory.Exists(Root))
+            {
+                Directory.Delete(Root, true);
+            }
+        }
+
         public static string NewFolder()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "isoextractor-tests", Path.GetRandomFileName());
+            string folder = Path.Combine(Root, Path.GetRandomFileName());
             Directory.CreateDirectory(folder);
             return folder;
         }

@@ -41,9 +41,10 @@ namespace Intel.SoftwareManager.Core.LocalStore
         }
 
         /// <summary>
-        /// The columns every table has, and the lookup on its two-column primary key.
+        /// The columns every table has, its typed rows and the lookup on its two-column primary
+        /// key.
         /// </summary>
-        public abstract class MsgDataTable : DataTable
+        public abstract class MsgDataTable<TRow> : DataTable where TRow : MsgRow
         {
             protected MsgDataTable(string tableName, string idColumnName)
             {
@@ -63,9 +64,19 @@ namespace Intel.SoftwareManager.Core.LocalStore
                 get { return this.Rows.Count; }
             }
 
-            protected DataRow FindByKey(string data_provider, string id)
+            public TRow this[int index]
             {
-                return this.Rows.Find(new object[] { data_provider, id });
+                get { return (TRow)this.Rows[index]; }
+            }
+
+            protected TRow FindByKey(string data_provider, string id)
+            {
+                return (TRow)this.Rows.Find(new object[] { data_provider, id });
+            }
+
+            protected override Type GetRowType()
+            {
+                return typeof(TRow);
             }
         }
 
@@ -94,30 +105,20 @@ namespace Intel.SoftwareManager.Core.LocalStore
             }
         }
 
-        public class ProductNewsDataTable : MsgDataTable
+        public class ProductNewsDataTable : MsgDataTable<ProductNewsRow>
         {
             public ProductNewsDataTable() : base("ProductNews", "news_id")
             {
             }
 
-            public ProductNewsRow this[int index]
-            {
-                get { return (ProductNewsRow)this.Rows[index]; }
-            }
-
             public ProductNewsRow FindBydata_providernews_id(string data_provider, string news_id)
             {
-                return (ProductNewsRow)FindByKey(data_provider, news_id);
+                return FindByKey(data_provider, news_id);
             }
 
             protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
             {
                 return new ProductNewsRow(builder);
-            }
-
-            protected override Type GetRowType()
-            {
-                return typeof(ProductNewsRow);
             }
         }
 
@@ -128,31 +129,21 @@ namespace Intel.SoftwareManager.Core.LocalStore
             }
         }
 
-        public class DownloadsDataTable : MsgDataTable
+        public class DownloadsDataTable : MsgDataTable<DownloadsRow>
         {
             public DownloadsDataTable() : base("Downloads", "update_id")
             {
                 base.Columns.Add(new DataColumn("download_and_install_mode", typeof(int)));
             }
 
-            public DownloadsRow this[int index]
-            {
-                get { return (DownloadsRow)this.Rows[index]; }
-            }
-
             public DownloadsRow FindBydata_providerupdate_id(string data_provider, string update_id)
             {
-                return (DownloadsRow)FindByKey(data_provider, update_id);
+                return FindByKey(data_provider, update_id);
             }
 
             protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
             {
                 return new DownloadsRow(builder);
-            }
-
-            protected override Type GetRowType()
-            {
-                return typeof(DownloadsRow);
             }
         }
 
@@ -169,31 +160,21 @@ namespace Intel.SoftwareManager.Core.LocalStore
             }
         }
 
-        public class LicensesDataTable : MsgDataTable
+        public class LicensesDataTable : MsgDataTable<LicensesRow>
         {
             public LicensesDataTable() : base("Licenses", "license_id")
             {
                 base.Columns.Add(new DataColumn("license_expiration_status", typeof(int)));
             }
 
-            public LicensesRow this[int index]
-            {
-                get { return (LicensesRow)this.Rows[index]; }
-            }
-
             public LicensesRow FindBydata_providerlicense_id(string data_provider, string license_id)
             {
-                return (LicensesRow)FindByKey(data_provider, license_id);
+                return FindByKey(data_provider, license_id);
             }
 
             protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
             {
                 return new LicensesRow(builder);
-            }
-
-            protected override Type GetRowType()
-            {
-                return typeof(LicensesRow);
             }
         }
 
