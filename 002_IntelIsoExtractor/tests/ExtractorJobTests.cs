@@ -105,21 +105,19 @@ namespace Intel.IsoExtractor.Tests
         }
 
         /// <summary>
-        /// What the window does: validate, check space, extract with progress events, and close
-        /// with OK on success.
+        /// What the window's Extract does: validate, check space, extract on the worker and hear
+        /// of success, on which the window closes with OK.
         /// </summary>
         [Fact]
-        public void WindowExtractionReportsProgressAndSuccess()
+        public void WindowExtractionValidatesChecksSpaceAndSucceeds()
         {
             string folder = TestIso.NewFolder();
             string iso = TestIso.Make(folder, true, 4 * 1024 * 1024);
             string extractFolder = Path.Combine(folder, "out");
             Kernel.Config = new Config();
             Archive archive = new Archive();
-            int progressReports = 0;
             ArchiveExtractor.ExtractingFinishStatus finished = ArchiveExtractor.ExtractingFinishStatus.None;
             ManualResetEvent done = new ManualResetEvent(false);
-            archive.OnExtractingProgress += data => Interlocked.Increment(ref progressReports);
             archive.OnExtractingFinished += (status, message) => { finished = status; done.Set(); };
 
             Assert.True(archive.OpenAndVerifyArchive(iso));
