@@ -215,17 +215,15 @@ namespace Intel.IsoExtractor
                     CDReader iso = new CDReader(fileStream, true, true);
                     _dt = DateTime.Now;
                     _dtSendProgess = DateTime.Now;
-                    // This starts from the total instead of zero, so the first speed sample is off
-                    // until the second sample replaces it.
-                    _oldValue = _sizeOfArchiveContent;
+                    _oldValue = 0;
                     _speed = 0;
                     _speedAverage = 0;
                     _eta = 0;
 
-                    for (int i = 0; i < _archiveContentList.Count; i++)
+                    for (int i = 0; i < _archiveContentList.Count || retry; i++)
                     {
-                        // A retry repeats the entry that failed for lack of space. Stepping back
-                        // one cancels out the loop's increment.
+                        // A retry repeats the entry that failed for lack of space, the last one
+                        // too. Stepping back one cancels out the loop's increment.
                         if (retry)
                         {
                             i--;
@@ -272,6 +270,7 @@ namespace Intel.IsoExtractor
                                 {
                                     Log.LogMessage("File exists. Overwriting it. : " + fileName);
                                 }
+                                UInt64 extractedBeforeFile = extractedCound;
                                 using (SparseStream inputStream = iso.OpenFile(_archiveContentList[i].Path, FileMode.Open))
                                 {
                                     using (FileStream fileStream2 = File.Open(fileName, FileMode.Create, FileAccess.Write, FileShare.None))
@@ -305,6 +304,7 @@ namespace Intel.IsoExtractor
                                                 // file.
                                                 fileStream2.Close();
                                                 Tools.RemoveFile(fileName);
+                                                extractedCound = extractedBeforeFile;
                                                 // The low 16 bits of the HRESULT hold the Win32
                                                 // error code. Both codes tested here are treated as
                                                 // out of disk space.
@@ -317,7 +317,7 @@ namespace Intel.IsoExtractor
                                                     // The amount requested is the bytes still to write
                                                     // plus 1 MB of headroom. For example, a 10 MB total
                                                     // with 4 MB done asks for 7 MB. Bytes from the
-                                                    // deleted partial file are still counted as done.
+                                                    // deleted partial file no longer count as done.
                                                     if (InvokeOnAskUser(AskUserType.CleanUpDisk, (_sizeOfArchiveContent - extractedCound + 1024 * 1024)))
                                                     {
                                                         retry = true;
@@ -459,10 +459,10 @@ namespace Intel.IsoExtractor
         private void ReportProgressRollBack(int max, int current, string path)
         {
             string filename = System.IO.Path.GetFileName(path);
-            // When lastIndex is 0 this divides by zero, which gives NaN or infinity rather than an
-            // exception.
+            // When lastIndex is 0 this divides zero by zero, which gives NaN rather than an
+            // exception; NaN is reported as 0.
             double percent = (double)(current * 100) / (double)max;
-            if (percent < 0)
+            if (percent < 0 || double.IsNaN(percent))
             {
                 percent = 0;
             }

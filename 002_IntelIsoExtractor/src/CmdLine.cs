@@ -87,10 +87,15 @@ namespace Intel.IsoExtractor
                     }
                     if (sw.Name == "a")
                     {
-                        // For -a, the raw text after the first occurrence of the switch in the
-                        // process command line becomes the value, keeping the original quoting. If
-                        // the same text appears earlier, the cut is made at that point.
-                        int id = Environment.CommandLine.IndexOf(args[nn]);
+                        // For -a, the raw text after the switch in the process command line
+                        // becomes the value, keeping the original quoting. The search steps past
+                        // the program path and each earlier argument in turn, so the same text in
+                        // them is not taken for the switch.
+                        int id = Environment.GetCommandLineArgs()[0].Length;
+                        for (int k = 0; k <= nn && id != -1; k++)
+                        {
+                            id = Environment.CommandLine.IndexOf(args[k], (k == 0) ? id : id + args[k - 1].Length);
+                        }
                         if (id != -1)
                         {
                             sw.Value = Environment.CommandLine.Substring(id + args[nn].Length);

@@ -87,8 +87,8 @@ namespace Intel.IsoExtractor
                 // The output line is date, time with milliseconds, managed thread id, type tag and
                 // text. If formatting fails, the bare tag and text are used instead.
                 return String.Format("{0} {1}.{2:000} : {3} : {4} : {5}",
-                                     DateTime.Now.ToShortDateString(),
-                                     DateTime.Now.ToLongTimeString(),
+                                     time.ToShortDateString(),
+                                     time.ToLongTimeString(),
                                      time.Millisecond,
                                      Thread.CurrentThread.ManagedThreadId,
                                      completeMess,

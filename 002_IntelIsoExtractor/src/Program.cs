@@ -175,6 +175,7 @@ namespace Intel.IsoExtractor
                 // extracted files are removed only after setup is done with them.
                 process.WaitForExit();
                 Kernel.SetupReturnCode = process.ExitCode;
+                process.Dispose();
  
                 if (Kernel.Config.RemoveExtractedFile)
                 {

@@ -85,14 +85,15 @@ namespace Intel.IsoExtractor.Tests
             string folder = TestIso.NewFolder();
             TestIso.Make(folder, true);
 
-            int exitCode = TestIso.RunExtractor(folder, @"-s -z sample.iso -f out -l run.log -a -exitcode 7 ""two words""");
+            // The folder's name holds "-a" too; setup's options begin after the switch itself.
+            int exitCode = TestIso.RunExtractor(folder, @"-s -z sample.iso -f set-app -l run.log -a -exitcode 7 ""two words""");
 
             // Unix keeps the low byte of an exit code; the log holds the whole of it.
             Assert.Equal(1007 & 0xFF, exitCode);
             Assert.Contains("Return Code: 1007", File.ReadAllText(TestIso.PathIn(folder, "run.log")));
-            Assert.Equal(@"-exitcode 7 two words", File.ReadAllText(TestIso.PathIn(folder, @"out\setup-cmdline.txt")));
-            Assert.False(File.Exists(TestIso.PathIn(folder, @"out\setup.exe")));
-            Assert.False(Directory.Exists(TestIso.PathIn(folder, @"out\docs")));
+            Assert.Equal(@"-exitcode 7 two words", File.ReadAllText(TestIso.PathIn(folder, @"set-app\setup-cmdline.txt")));
+            Assert.False(File.Exists(TestIso.PathIn(folder, @"set-app\setup.exe")));
+            Assert.False(Directory.Exists(TestIso.PathIn(folder, @"set-app\docs")));
         }
 
         [Fact]

@@ -1,3 +1,5 @@
+using System;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Xunit;
@@ -84,6 +86,29 @@ namespace Intel.IsoExtractor.Tests
             Assert.False(File.Exists(TestIso.PathIn(extractFolder, @"docs\sub\data.bin")));
             Assert.False(Directory.Exists(TestIso.PathIn(extractFolder, @"docs\sub")));
             Assert.False(File.Exists(TestIso.PathIn(extractFolder, "setup.exe")));
+        }
+
+        /// <summary>
+        /// setup.exe is the last entry. A link to /dev/full in its place fills the disk on the
+        /// first write; the link is removed, and the retry writes the file in full.
+        /// </summary>
+        [Fact]
+        public void DiskFullOnTheLastEntryIsRetriedAfterCleanUp()
+        {
+            string folder = TestIso.NewFolder();
+            string iso = TestIso.Make(folder, true);
+            string extractFolder = Path.Combine(folder, "out");
+            Archive archive = NewArchive(iso, ref extractFolder);
+            string setup = Path.Combine(folder, "out", "setup.exe");
+            Process.Start("ln", "-s /dev/full \"" + setup + "\"").WaitForExit();
+            ulong asked = 0;
+            archive.OnAskUser += (type, param) => { asked = (ulong)param; return type == ArchiveExtractor.AskUserType.CleanUpDisk; };
+
+            Assert.Equal(ArchiveExtractor.ExtractingFinishStatus.Success, ExtractAndWait(archive, iso, extractFolder, false));
+
+            long setupSize = new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "setup.exe")).Length;
+            Assert.Equal((ulong)setupSize + 1024 * 1024, asked);
+            Assert.Equal(setupSize, new FileInfo(setup).Length);
         }
 
         [Fact]
