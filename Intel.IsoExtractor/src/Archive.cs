@@ -21,12 +21,12 @@ namespace Intel.IsoExtractor
         /// <summary>
         /// The longest item path in the content, in characters, set while the archive is opened.
         /// </summary>
-        int _maxPathLengthOfAfchiveContent;
+        int _maxPathLengthOfArchiveContent;
             
         #region delegates functions
-        public delegate void ExtractingProgress(ArchiveExtractor.ProgresData data);
+        public delegate void ExtractingProgress(ArchiveExtractor.ProgressData data);
         public event ExtractingProgress OnExtractingProgress;
-        public void InvokeOnExtractingProgress(ArchiveExtractor.ProgresData data)
+        public void InvokeOnExtractingProgress(ArchiveExtractor.ProgressData data)
         {
             if (OnExtractingProgress != null)
                 OnExtractingProgress(data);
@@ -64,7 +64,7 @@ namespace Intel.IsoExtractor
         public Archive()
         {
             _sizeOfArchiveContent = 0;
-            _maxPathLengthOfAfchiveContent = 0;
+            _maxPathLengthOfArchiveContent = 0;
             _archiveContentList = new List<ArchiveExtractor.ArchiveContentItem>(0);
             _extractPathList = new List<string>(0);
 
@@ -158,7 +158,7 @@ namespace Intel.IsoExtractor
         /// <returns></returns>
         public bool OpenAndVerifyArchive(string isoFile)
         {
-            bool rez = false;
+            bool result = false;
             ErrorMessage = "";
             ErrorCode = ExtractErrors.None;
             Log.LogMessage(" === Open and Verify Archive ===");
@@ -167,13 +167,13 @@ namespace Intel.IsoExtractor
             {
                 if (File.Exists(isoFile))
                 {
-                    using (FileStream fileISIstream = File.Open(isoFile, FileMode.Open, FileAccess.Read))
+                    using (FileStream isoFileStream = File.Open(isoFile, FileMode.Open, FileAccess.Read))
                     {
                         // Detect runs before the reader is built, so a non-ISO file gets
                         // ArchiveIsCorrupted without an exception.
-                        if (DiscUtils.Iso9660.CDReader.Detect(fileISIstream))
+                        if (DiscUtils.Iso9660.CDReader.Detect(isoFileStream))
                         {
-                            DiscUtils.Iso9660.CDReader cdReader = new DiscUtils.Iso9660.CDReader(fileISIstream, true, true);
+                            DiscUtils.Iso9660.CDReader cdReader = new DiscUtils.Iso9660.CDReader(isoFileStream, true, true);
 
                             Log.LogMessage("ISO ActiveVariant = " + cdReader.ActiveVariant);
                             Log.LogMessage("ISO HasBootImage = " + cdReader.HasBootImage);
@@ -184,15 +184,15 @@ namespace Intel.IsoExtractor
                             _sizeOfArchiveContent = GetSizeOfArchiveContent(ref cdReader, ref _archiveContentList, "");
                             foreach (ArchiveExtractor.ArchiveContentItem item in _archiveContentList)
                             {
-                                if (item.Path.Length > _maxPathLengthOfAfchiveContent)
-                                    _maxPathLengthOfAfchiveContent = item.Path.Length;
+                                if (item.Path.Length > _maxPathLengthOfArchiveContent)
+                                    _maxPathLengthOfArchiveContent = item.Path.Length;
                             }
 
                             Log.LogMessage(string.Format("Uncompressed size of archive content is {0} ({1})", _sizeOfArchiveContent, Tools.ConvertBytesToGMKstring(_sizeOfArchiveContent)));
-                            Log.LogMessage(string.Format("Max path length of archive content is {0}", _maxPathLengthOfAfchiveContent));
+                            Log.LogMessage(string.Format("Max path length of archive content is {0}", _maxPathLengthOfArchiveContent));
 
-                            fileISIstream.Close();
-                            rez = true;
+                            isoFileStream.Close();
+                            result = true;
                         }
                         else
                         {
@@ -211,7 +211,7 @@ namespace Intel.IsoExtractor
                 ErrorCode = ExtractErrors.ArchiveIsCorrupted;
             }
             
-            return rez;
+            return result;
         }
 
         /// <summary>
@@ -387,9 +387,9 @@ namespace Intel.IsoExtractor
             // The subtraction is done in double because ulong would wrap to a huge value when the
             // content is larger than the free space. For example, 100 free and 150 needed gives
             // -50, which is rejected.
-            double d = deviceFreeSpace;
-            d = d - (double)_sizeOfArchiveContent;
-            if (d < 0)
+            double freeSpaceLeft = deviceFreeSpace;
+            freeSpaceLeft = freeSpaceLeft - (double)_sizeOfArchiveContent;
+            if (freeSpaceLeft < 0)
             {
                 ErrorCode = ExtractErrors.WarningInadequateDiskSpace;
                 ErrorMessage = string.Format(
@@ -463,7 +463,7 @@ namespace Intel.IsoExtractor
         /// On extracting progress
         /// </summary>
         /// <param name="data"></param>
-        void _extractor_OnExtractingProgress(ArchiveExtractor.ProgresData data)
+        void _extractor_OnExtractingProgress(ArchiveExtractor.ProgressData data)
         {
             InvokeOnExtractingProgress(data);
         }
@@ -480,7 +480,7 @@ namespace Intel.IsoExtractor
                 case ArchiveExtractor.ExtractingFinishStatus.None:
                 case ArchiveExtractor.ExtractingFinishStatus.Error:
                 case ArchiveExtractor.ExtractingFinishStatus.Cancel:
-                    Kernel.ApplicationExitCodes = Kernel.ExitCodes.ErrorDuringExtraction;
+                    Kernel.ApplicationExitCode = Kernel.ExitCodes.ErrorDuringExtraction;
                     RemoveExtractPath();
                     break;
             }
@@ -495,9 +495,9 @@ namespace Intel.IsoExtractor
         {
             // Folders are removed in recorded order, deepest first, so each child is removed
             // before its parent.
-            foreach (string dt in _extractPathList)
+            foreach (string folder in _extractPathList)
             {
-                Tools.RemoveDirectory(dt);
+                Tools.RemoveDirectory(folder);
             }
         }
 

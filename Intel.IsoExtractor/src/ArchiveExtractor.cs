@@ -40,9 +40,9 @@ namespace Intel.IsoExtractor
             }
         }
 
-        public delegate void ExtractingProgress(ProgresData data);
+        public delegate void ExtractingProgress(ProgressData data);
         public event ExtractingProgress OnExtractingProgress;
-        public void InvokeOnExtractingProgress(ProgresData data)
+        public void InvokeOnExtractingProgress(ProgressData data)
         {
             ExtractingProgress evt = OnExtractingProgress;
             if (evt != null)
@@ -97,7 +97,7 @@ namespace Intel.IsoExtractor
             Cancel = 3,
         }
 
-        public struct ProgresData
+        public struct ProgressData
         {
             public double Percent;
             public string FileName;
@@ -195,7 +195,7 @@ namespace Intel.IsoExtractor
             _cancelWorkThread.Set();
         }
         private DateTime _dt;
-        private DateTime _dtSendProgess;
+        private DateTime _dtSendProgress;
         private UInt64 _oldValue;
         private double _speed;
         private double _eta;
@@ -204,7 +204,7 @@ namespace Intel.IsoExtractor
         private void DoWork()
         {
             byte[] readBuff = new byte[32 * 1024];
-            UInt64 extractedCound = 0;
+            UInt64 extractedCount = 0;
             int lastIndex = 0;
             bool retry = false;
             Log.LogMessage("Extracting started");
@@ -214,7 +214,7 @@ namespace Intel.IsoExtractor
                 {
                     CDReader iso = new CDReader(fileStream, true, true);
                     _dt = DateTime.Now;
-                    _dtSendProgess = DateTime.Now;
+                    _dtSendProgress = DateTime.Now;
                     _oldValue = 0;
                     _speed = 0;
                     _speedAverage = 0;
@@ -270,7 +270,7 @@ namespace Intel.IsoExtractor
                                 {
                                     Log.LogMessage("File exists. Overwriting it. : " + fileName);
                                 }
-                                UInt64 extractedBeforeFile = extractedCound;
+                                UInt64 extractedBeforeFile = extractedCount;
                                 using (SparseStream inputStream = iso.OpenFile(_archiveContentList[i].Path, FileMode.Open))
                                 {
                                     using (FileStream fileStream2 = File.Open(fileName, FileMode.Create, FileAccess.Write, FileShare.None))
@@ -282,8 +282,8 @@ namespace Intel.IsoExtractor
                                             {
                                                 fileStream2.Write(readBuff, 0, readBytesCount);
 
-                                                extractedCound += (UInt64)readBytesCount;
-                                                ReportProgress(extractedCound, fileName);
+                                                extractedCount += (UInt64)readBytesCount;
+                                                ReportProgress(extractedCount, fileName);
                                                 if (_cancelWorkThread.WaitOne(0))
                                                 {
                                                     if (AskUserForCancel())
@@ -304,12 +304,12 @@ namespace Intel.IsoExtractor
                                                 // file.
                                                 fileStream2.Close();
                                                 Tools.RemoveFile(fileName);
-                                                extractedCound = extractedBeforeFile;
+                                                extractedCount = extractedBeforeFile;
                                                 // The low 16 bits of the HRESULT hold the Win32
                                                 // error code. Both codes tested here are treated as
                                                 // out of disk space.
-                                                int ex1 = System.Runtime.InteropServices.Marshal.GetHRForException(ex) & 0xffff;
-                                                if (ex1 == 39 || ex1 == 112)
+                                                int win32ErrorCode = System.Runtime.InteropServices.Marshal.GetHRForException(ex) & 0xffff;
+                                                if (win32ErrorCode == 39 || win32ErrorCode == 112)
                                                 {
                                                     Log.LogError("Exception: " + Tools.GetExceptionMessage(ex));
                                                     Log.LogWarning("Disk full while extracting: " + fileName);
@@ -318,7 +318,7 @@ namespace Intel.IsoExtractor
                                                     // plus 1 MB of headroom. For example, a 10 MB total
                                                     // with 4 MB done asks for 7 MB. Bytes from the
                                                     // deleted partial file no longer count as done.
-                                                    if (InvokeOnAskUser(AskUserType.CleanUpDisk, (_sizeOfArchiveContent - extractedCound + 1024 * 1024)))
+                                                    if (InvokeOnAskUser(AskUserType.CleanUpDisk, (_sizeOfArchiveContent - extractedCount + 1024 * 1024)))
                                                     {
                                                         retry = true;
                                                     }
@@ -388,7 +388,7 @@ namespace Intel.IsoExtractor
                     InvokeOnDisableCancel();
                     // Pushing the timestamp back a day makes the first rollback report pass the
                     // throttle at once.
-                    _dtSendProgess = DateTime.Now.AddDays(-1);
+                    _dtSendProgress = DateTime.Now.AddDays(-1);
                     // Entries are removed in reverse so that files go before their directories. An
                     // exception stops the rest of the rollback.
                     for (int j = lastIndex; j >= 0; j--)
@@ -413,13 +413,13 @@ namespace Intel.IsoExtractor
             InvokeOnExtractingFinished(FinishStatus, ErrorMessage);
         }
 
-        private void ReportProgress(UInt64 extractedCound, string path)
+        private void ReportProgress(UInt64 extractedCount, string path)
         {
             const UInt64 c_HndrdUnits = 100;
             string filename = System.IO.Path.GetFileName(path);
             // The count is multiplied by 100 before dividing to keep precision. For example, 512
             // of 2048 bytes gives 25.
-            double percent = (double)(extractedCound * c_HndrdUnits) / (double)_sizeOfArchiveContent;
+            double percent = (double)(extractedCount * c_HndrdUnits) / (double)_sizeOfArchiveContent;
             if (percent < 0)
             {
                 percent = 0;
@@ -428,24 +428,24 @@ namespace Intel.IsoExtractor
             {
                 // This is bytes per second since the last sample. It is recomputed at most once
                 // per second.
-                double dd = (extractedCound - _oldValue) / ((DateTime.Now - _dt).TotalSeconds);
+                double currentSpeed = (extractedCount - _oldValue) / ((DateTime.Now - _dt).TotalSeconds);
                 if (_speed == 0)
                 {
-                    _speed = dd;
+                    _speed = currentSpeed;
                 }
                 // This is a two-sample moving average to smooth the time left. For example, 10
                 // MB/s and 6 MB/s give 8 MB/s.
-                _speedAverage = (_speed + dd) / 2;
-                _speed = dd;
+                _speedAverage = (_speed + currentSpeed) / 2;
+                _speed = currentSpeed;
                 _dt = DateTime.Now;
-                _oldValue = extractedCound;
-                _eta = (_speedAverage != 0) ? ((_sizeOfArchiveContent - extractedCound) / _speedAverage) : 0;
+                _oldValue = extractedCount;
+                _eta = (_speedAverage != 0) ? ((_sizeOfArchiveContent - extractedCount) / _speedAverage) : 0;
             }
             // The UI is sent at most about three updates per second.
-            if ((DateTime.Now - _dtSendProgess).TotalMilliseconds > 333)
+            if ((DateTime.Now - _dtSendProgress).TotalMilliseconds > 333)
             {
-                _dtSendProgess = DateTime.Now;
-                ProgresData data = new Intel.IsoExtractor.ArchiveExtractor.ProgresData()
+                _dtSendProgress = DateTime.Now;
+                ProgressData data = new Intel.IsoExtractor.ArchiveExtractor.ProgressData()
                 {
                     Estimation = Tools.ETAString(_eta),
                     FileName = filename,
@@ -467,10 +467,10 @@ namespace Intel.IsoExtractor
                 percent = 0;
             }
             // A rollback is reported at most every 100 ms.
-            if ((DateTime.Now - _dtSendProgess).TotalMilliseconds > 100)
+            if ((DateTime.Now - _dtSendProgress).TotalMilliseconds > 100)
             {
-                _dtSendProgess = DateTime.Now;
-                ProgresData data = new Intel.IsoExtractor.ArchiveExtractor.ProgresData()
+                _dtSendProgress = DateTime.Now;
+                ProgressData data = new Intel.IsoExtractor.ArchiveExtractor.ProgressData()
                 {
                     Estimation = "",
                     FileName = filename,

@@ -38,7 +38,7 @@ namespace Intel.IsoExtractor
             IsoFile = "";
             ExtractFolder = "";
             LogFile = "";
-            A = "";
+            SetupOptions = "";
             Silent = false;
             ExtractOnly = false;
             ShowHelp = false;
@@ -53,7 +53,7 @@ namespace Intel.IsoExtractor
         public string IsoFile { get; set; }
         public string ExtractFolder { get; set; }
         public string LogFile { get; set; }
-        public string A { get; set; }
+        public string SetupOptions { get; set; }
         public bool Silent { get; set; }
         public bool ExtractOnly { get; set; }
         public bool ShowHelp { get; set; }
@@ -73,13 +73,13 @@ namespace Intel.IsoExtractor
             {
                 SSwitch sw = ParseSwitch(args[n]);
                 // This keeps the switch's own index, because n may move past its value.
-                int nn = n;
+                int switchIndex = n;
                 if (sw.Status)
                 {
                     if (n + 1 < args.Length)
                     {
-                        SSwitch sw1 = ParseSwitch(args[n + 1]);
-                        if (!sw1.Status)
+                        SSwitch nextSwitch = ParseSwitch(args[n + 1]);
+                        if (!nextSwitch.Status)
                         {
                             sw.Value = args[n + 1];
                             n++;
@@ -91,14 +91,14 @@ namespace Intel.IsoExtractor
                         // becomes the value, keeping the original quoting. The search steps past
                         // the program path and each earlier argument in turn, so the same text in
                         // them is not taken for the switch.
-                        int id = Environment.GetCommandLineArgs()[0].Length;
-                        for (int k = 0; k <= nn && id != -1; k++)
+                        int position = Environment.GetCommandLineArgs()[0].Length;
+                        for (int k = 0; k <= switchIndex && position != -1; k++)
                         {
-                            id = Environment.CommandLine.IndexOf(args[k], (k == 0) ? id : id + args[k - 1].Length);
+                            position = Environment.CommandLine.IndexOf(args[k], (k == 0) ? position : position + args[k - 1].Length);
                         }
-                        if (id != -1)
+                        if (position != -1)
                         {
-                            sw.Value = Environment.CommandLine.Substring(id + args[nn].Length);
+                            sw.Value = Environment.CommandLine.Substring(position + args[switchIndex].Length);
                         }
                     }
                     if (!SaveSwitch(sw))
@@ -136,7 +136,7 @@ namespace Intel.IsoExtractor
                 case "l":
                     LogFile = sw.Value; break;
                 case "a":
-                    A = sw.Value; break;
+                    SetupOptions = sw.Value; break;
                 case "s":
                     Silent = true; break;
                 case "x":

@@ -50,7 +50,7 @@ namespace Intel.IsoExtractor
             }
         }
 
-        public void PrintConfigurattionToLog()
+        public void PrintConfigurationToLog()
         {
             Log.LogMessage("Configuration: ");
             Log.LogMessage(string.Format(" Iso File: {0}", IsoFile));
@@ -95,9 +95,9 @@ namespace Intel.IsoExtractor
             {
                 ExtractFolder = cmdLine.ExtractFolder;
             }
-            if (cmdLine.A != "")
+            if (cmdLine.SetupOptions != "")
             {
-                SetupOptions = cmdLine.A;
+                SetupOptions = cmdLine.SetupOptions;
             }
             Silent = cmdLine.Silent;
             ExtractOnly = cmdLine.ExtractOnly;

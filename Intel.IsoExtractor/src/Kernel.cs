@@ -13,7 +13,7 @@ namespace Intel.IsoExtractor
         public static int SetupReturnCodeOffset = 1000; 
         public static int SetupReturnCode = 0; 
 
-        public static ExitCodes ApplicationExitCodes; 
+        public static ExitCodes ApplicationExitCode; 
 
         /// <summary>
         /// Values returned from Main as the process exit code; keep them below

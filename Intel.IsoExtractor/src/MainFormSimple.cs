@@ -62,7 +62,7 @@ namespace Intel.IsoExtractor
             textBoxExtractFolder.Text = folder;
             Kernel.Config.ExtractFolder = folder;
             // A new try starts clean; a failed earlier try has set ErrorDuringExtraction.
-            Kernel.ApplicationExitCodes = Kernel.ExitCodes.Success;
+            Kernel.ApplicationExitCode = Kernel.ExitCodes.Success;
             SetExtracting(true);
             Kernel.Archive.Extract(folder, Kernel.Config.IsoFile, false);
         }
@@ -85,9 +85,9 @@ namespace Intel.IsoExtractor
                 return;
             }
 
-            if (DialogResult != DialogResult.OK && Kernel.ApplicationExitCodes == Kernel.ExitCodes.Success)
+            if (DialogResult != DialogResult.OK && Kernel.ApplicationExitCode == Kernel.ExitCodes.Success)
             {
-                Kernel.ApplicationExitCodes = Kernel.ExitCodes.UserCancelExtraction;
+                Kernel.ApplicationExitCode = Kernel.ExitCodes.UserCancelExtraction;
             }
         }
 
@@ -109,7 +109,7 @@ namespace Intel.IsoExtractor
             MessageBox.Show(this, message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
-        void Archive_OnExtractingProgress(ArchiveExtractor.ProgresData data)
+        void Archive_OnExtractingProgress(ArchiveExtractor.ProgressData data)
         {
             BeginInvoke((MethodInvoker)delegate
             {

@@ -26,7 +26,7 @@ namespace Intel.IsoExtractor
                 return (int)Kernel.ExitCodes.Success;
             }
 
-            Kernel.ApplicationExitCodes = Kernel.ExitCodes.Success;
+            Kernel.ApplicationExitCode = Kernel.ExitCodes.Success;
 
             // With no log file given on the command line, the log goes to IsoExtractor.log in the
             // temp folder.
@@ -46,7 +46,7 @@ namespace Intel.IsoExtractor
             // precedence over it.
             Kernel.Config.LoadConfiguration();
             Kernel.Config.LoadConfigurationFromCmdLine(Kernel.CmdLine);
-            Kernel.Config.PrintConfigurattionToLog();
+            Kernel.Config.PrintConfigurationToLog();
             
             Kernel.Archive = new Archive();
             
@@ -65,7 +65,7 @@ namespace Intel.IsoExtractor
                 
                 Log.LogWarning("Stop Extracting");
                     
-                Kernel.ApplicationExitCodes = Kernel.ExitCodes.ArchiveIsCorrupted;
+                Kernel.ApplicationExitCode = Kernel.ExitCodes.ArchiveIsCorrupted;
             }
             else
             { 
@@ -80,7 +80,7 @@ namespace Intel.IsoExtractor
                     } 
                     else 
                     {
-                        Kernel.ApplicationExitCodes = Kernel.ExitCodes.ErrorDuringExtraction;
+                        Kernel.ApplicationExitCode = Kernel.ExitCodes.ErrorDuringExtraction;
                     }
                 }
                 else 
@@ -101,17 +101,17 @@ namespace Intel.IsoExtractor
                 
                 if (runSetup) 
                 { 
-                    LaunchSetupexe();
+                    LaunchSetupExe();
                 }
             }
 
             Log.LogMessage("Finish");
 
-            int returnCode = (int)Kernel.ApplicationExitCodes;
+            int returnCode = (int)Kernel.ApplicationExitCode;
 
             // The setup.exe exit code replaces the result only when extraction succeeded and setup
             // returned nonzero. For example, setup returning 5 gives an exit code of 1005.
-            if ((Kernel.ApplicationExitCodes == Kernel.ExitCodes.Success) && (Kernel.SetupReturnCode != 0))
+            if ((Kernel.ApplicationExitCode == Kernel.ExitCodes.Success) && (Kernel.SetupReturnCode != 0))
             {
                 Log.LogWarning("Return Code is overwrited by Setup.exe return code. [ret code] = 1000 + [setup.exe ret code]");
                 returnCode = Kernel.SetupReturnCodeOffset + Kernel.SetupReturnCode;
@@ -119,7 +119,7 @@ namespace Intel.IsoExtractor
             }
             else
             {
-                Log.LogWarning(String.Format("Return Code: {0} ({1})", (int)Kernel.ApplicationExitCodes, Kernel.ApplicationExitCodes));
+                Log.LogWarning(String.Format("Return Code: {0} ({1})", (int)Kernel.ApplicationExitCode, Kernel.ApplicationExitCode));
             }
 
             Log.LogMessage(" ===>>> Close " + Application.ProductName + " " + Application.ProductVersion);
@@ -132,7 +132,7 @@ namespace Intel.IsoExtractor
         /// Runs setup.exe from the extract folder and waits for it to finish. It sets
         /// SetupWasNotFound when the file is missing or cannot be started.
         /// </summary>
-        static private void LaunchSetupexe()
+        static private void LaunchSetupExe()
         {
             Log.LogMessage(" === Launch Setup.exe ===");
             
@@ -145,14 +145,14 @@ namespace Intel.IsoExtractor
                 return; 
             }
             
-            string path_to_setup = Kernel.Config.ExtractFolder + @"\setup.exe";
-            Log.LogMessage("  Setup.exe    : " + path_to_setup);
+            string pathToSetup = Kernel.Config.ExtractFolder + @"\setup.exe";
+            Log.LogMessage("  Setup.exe    : " + pathToSetup);
             Log.LogMessage("  Command line : " + Kernel.Config.SetupOptions);
             Log.LogMessage("  Working Dir  : " + Kernel.Config.ExtractFolder);
  
-            if (!(System.IO.File.Exists(path_to_setup))) 
+            if (!(System.IO.File.Exists(pathToSetup))) 
             {
-                Kernel.ApplicationExitCodes = Kernel.ExitCodes.SetupWasNotFound;
+                Kernel.ApplicationExitCode = Kernel.ExitCodes.SetupWasNotFound;
                 
                 return;
             }
@@ -160,7 +160,7 @@ namespace Intel.IsoExtractor
             try 
             {
                 System.Diagnostics.ProcessStartInfo processStartInfo = new System.Diagnostics.ProcessStartInfo();
-                processStartInfo.FileName = path_to_setup;
+                processStartInfo.FileName = pathToSetup;
                 processStartInfo.Arguments = Kernel.Config.SetupOptions;
                 processStartInfo.WorkingDirectory = Kernel.Config.ExtractFolder;
                 processStartInfo.ErrorDialog = true;
@@ -186,7 +186,7 @@ namespace Intel.IsoExtractor
             catch (Exception e) 
             {
                 Log.LogError("Exception" + Tools.GetExceptionMessage(e));
-                Kernel.ApplicationExitCodes = Kernel.ExitCodes.SetupWasNotFound;
+                Kernel.ApplicationExitCode = Kernel.ExitCodes.SetupWasNotFound;
             }
         }
         
@@ -215,7 +215,7 @@ namespace Intel.IsoExtractor
             
             Log.LogMessage(" Extract Folder: " + fullPath);
             
-            // The configured folder is updated so that LaunchSetupexe looks for setup.exe in the
+            // The configured folder is updated so that LaunchSetupExe looks for setup.exe in the
             // folder that was actually used.
             Kernel.Config.ExtractFolder=fullPath;
             Kernel.Archive.Extract(Kernel.Config.ExtractFolder,Kernel.Config.IsoFile,true);

@@ -67,7 +67,7 @@ namespace Intel.IsoExtractor.Tests
             Assert.Equal(ArchiveExtractor.AskUserType.Cancel, asked);
             Assert.True(cancelDisabled);
             Assert.False(Directory.Exists(Path.Combine(folder, "new")));
-            Assert.Equal(Kernel.ExitCodes.ErrorDuringExtraction, Kernel.ApplicationExitCodes);
+            Assert.Equal(Kernel.ExitCodes.ErrorDuringExtraction, Kernel.ApplicationExitCode);
         }
 
         [Fact]
@@ -130,7 +130,7 @@ namespace Intel.IsoExtractor.Tests
         private static Archive NewArchive(string iso, ref string extractFolder)
         {
             Kernel.Config = new Config();
-            Kernel.ApplicationExitCodes = Kernel.ExitCodes.Success;
+            Kernel.ApplicationExitCode = Kernel.ExitCodes.Success;
             Archive archive = new Archive();
             Assert.True(archive.OpenAndVerifyArchive(iso));
             Assert.True(archive.ValidateExtractFolder(ref extractFolder));
