@@ -93,8 +93,8 @@ namespace Example
                               LicensesLogic.GetNewLicensesCount(LicenseMsg.ELicenseType.EvaluationExpiration));
 
             Console.WriteLine("8. Messages");
-            data.ListLicenseMsg.Sort(LicenseMsg.ComparetLicenseMsgListByTitle);
-            data.ListNewsMsg.Sort(NewsMsg.ComparetNewsMsgListByPublishedDate);
+            data.ListLicenseMsg.Sort(LicenseMsg.CompareLicenseMsgListByExpirationEndDate);
+            data.ListNewsMsg.Sort(NewsMsg.CompareNewsMsgListByPublishedDate);
             foreach (LicenseMsg license in data.ListLicenseMsg)
             {
                 Console.WriteLine("   {0}: {1} Files: {2}", license.Title, license.GetLicenseExpirationEndDateString(), license.GetLicenseFilesListString());

@@ -186,9 +186,9 @@ namespace Intel.SoftwareManager.Core.Tests
             Assert.Equal("The support subscription expires in 3 days, on " + DateTime.Now.Date.AddDays(3).ToString("dd MMMM yyyy") + ".", subscription.GetLicenseExpirationEndDateString());
             Assert.Equal("The license is retired.", undated.GetLicenseExpirationEndDateString());
             Assert.Equal("a.lic; ; b.lic", subscription.GetLicenseFilesListString());
-            licences.Sort(LicenseMsg.ComparetLicenseMsgListByTitle);
+            licences.Sort(LicenseMsg.CompareLicenseMsgListByExpirationEndDate);
             Assert.Same(undated, licences[0]);
-            news.Sort(NewsMsg.ComparetNewsMsgListByPublishedDate);
+            news.Sort(NewsMsg.CompareNewsMsgListByPublishedDate);
             Assert.Equal("new", news[0].Title);
             Assert.True(update.IsNew && update.ShowPopupNotification && !update.IsRead);
             Assert.Equal("3.00 MB", update.DownloadSizeStr);

@@ -354,10 +354,10 @@ namespace Intel.SoftwareManager.Core.Data
         }
 
         /// <summary>
-        /// Despite the name, this sorts by end date first, oldest first, and uses the title only to
-        /// break ties. The comparison ignores case and time of day.
+        /// Sorts by end date, oldest first, and uses the title only to break ties. The comparison
+        /// ignores case and time of day.
         /// </summary>
-        public static int ComparetLicenseMsgListByTitle(LicenseMsg x, LicenseMsg y)
+        public static int CompareLicenseMsgListByExpirationEndDate(LicenseMsg x, LicenseMsg y)
         {
             // A missing end date (MaxValue) is mapped to MinValue, so licenses with no expiry sort
             // before every dated one instead of after.

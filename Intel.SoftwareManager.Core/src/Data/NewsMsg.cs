@@ -42,7 +42,7 @@ namespace Intel.SoftwareManager.Core.Data
         /// Newest published date first, with y and x swapped to get descending order. Ties fall
         /// back to a case-insensitive title order.
         /// </summary>
-        public static int ComparetNewsMsgListByPublishedDate(NewsMsg x, NewsMsg y)
+        public static int CompareNewsMsgListByPublishedDate(NewsMsg x, NewsMsg y)
         {
             if (x.PublishedDate != y.PublishedDate)
             {

@@ -11,8 +11,8 @@ namespace Intel.SoftwareManager.Core.Data
         private string _downloadFileName;
         private string _downloadFileNameOnline;
         private double _downloadSize;
-        private string _downloadCheksum;
-        private string _downloadCheksumOnline;
+        private string _downloadChecksum;
+        private string _downloadChecksumOnline;
         private DateTime _publishedDate;
         private string _additionalInfoURL;
         private string _commandLineInstallFullImage;
@@ -36,8 +36,8 @@ namespace Intel.SoftwareManager.Core.Data
             _downloadFileNameOnline = "";
             // Zero means the size is unknown or not yet set; it is not a real size of zero bytes.
             _downloadSize = 0;
-            _downloadCheksum = "";
-            _downloadCheksumOnline = "";
+            _downloadChecksum = "";
+            _downloadChecksumOnline = "";
             // MinValue means no published date. When items are sorted by date, these come last in
             // newest-first order.
             _publishedDate = DateTime.MinValue;
@@ -93,16 +93,16 @@ namespace Intel.SoftwareManager.Core.Data
             set { _downloadFileNameOnline = value; }
         }
 
-        public string DownloadCheksum
+        public string DownloadChecksum
         {
-            get { return _downloadCheksum; }
-            set { _downloadCheksum = value; }
+            get { return _downloadChecksum; }
+            set { _downloadChecksum = value; }
         }
 
-        public string DownloadCheksumOnline
+        public string DownloadChecksumOnline
         {
-            get { return _downloadCheksumOnline; }
-            set { _downloadCheksumOnline = value; }
+            get { return _downloadChecksumOnline; }
+            set { _downloadChecksumOnline = value; }
         }
 
         public DateTime PublishedDate
