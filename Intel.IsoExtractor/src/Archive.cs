@@ -388,7 +388,7 @@ namespace Intel.IsoExtractor
             // content is larger than the free space. For example, 100 free and 150 needed gives
             // -50, which is rejected.
             double freeSpaceLeft = deviceFreeSpace;
-            freeSpaceLeft = freeSpaceLeft - (double)_sizeOfArchiveContent;
+            freeSpaceLeft = freeSpaceLeft - _sizeOfArchiveContent;
             if (freeSpaceLeft < 0)
             {
                 ErrorCode = ExtractErrors.WarningInadequateDiskSpace;

@@ -276,7 +276,7 @@ namespace Intel.IsoExtractor
                                     using (FileStream fileStream2 = File.Open(fileName, FileMode.Create, FileAccess.Write, FileShare.None))
                                     {
                                         int readBytesCount;
-                                        while ((readBytesCount = inputStream.Read(readBuff, 0, 32 * 1024)) > 0)
+                                        while ((readBytesCount = inputStream.Read(readBuff, 0, readBuff.Length)) > 0)
                                         {
                                             try
                                             {
@@ -419,7 +419,7 @@ namespace Intel.IsoExtractor
             string filename = System.IO.Path.GetFileName(path);
             // The count is multiplied by 100 before dividing to keep precision. For example, 512
             // of 2048 bytes gives 25.
-            double percent = (double)(extractedCount * c_HndrdUnits) / (double)_sizeOfArchiveContent;
+            double percent = (double)(extractedCount * c_HndrdUnits) / _sizeOfArchiveContent;
             if (percent < 0)
             {
                 percent = 0;
@@ -445,7 +445,7 @@ namespace Intel.IsoExtractor
             if ((DateTime.Now - _dtSendProgress).TotalMilliseconds > 333)
             {
                 _dtSendProgress = DateTime.Now;
-                ProgressData data = new Intel.IsoExtractor.ArchiveExtractor.ProgressData()
+                ProgressData data = new ProgressData()
                 {
                     Estimation = Tools.ETAString(_eta),
                     FileName = filename,
@@ -461,7 +461,7 @@ namespace Intel.IsoExtractor
             string filename = System.IO.Path.GetFileName(path);
             // When lastIndex is 0 this divides zero by zero, which gives NaN rather than an
             // exception; NaN is reported as 0.
-            double percent = (double)(current * 100) / (double)max;
+            double percent = (double)(current * 100) / max;
             if (percent < 0 || double.IsNaN(percent))
             {
                 percent = 0;
@@ -470,7 +470,7 @@ namespace Intel.IsoExtractor
             if ((DateTime.Now - _dtSendProgress).TotalMilliseconds > 100)
             {
                 _dtSendProgress = DateTime.Now;
-                ProgressData data = new Intel.IsoExtractor.ArchiveExtractor.ProgressData()
+                ProgressData data = new ProgressData()
                 {
                     Estimation = "",
                     FileName = filename,

@@ -152,8 +152,7 @@ namespace Intel.IsoExtractor
 
         private SSwitch ParseSwitch(string p)
         {
-            SSwitch ss;
-            ss = new SSwitch();
+            SSwitch ss = new SSwitch();
             ss.Name = "";
             ss.Value = "";
             ss.Status = true;

@@ -69,10 +69,10 @@ namespace Intel.IsoExtractor
                 // This returns null when the key is missing and the default 1 when only the value
                 // is missing. A value of a type other than a DWORD makes the cast throw, and the
                 // exception is logged.
-                object RemoveExtractedFiles = Registry.GetValue(@"HKEY_CURRENT_USER\SOFTWARE\Intel Corporation\WebImage\Config", "RemoveExtractedFiles", 1);
-                if (RemoveExtractedFiles != null)
+                object removeExtractedFiles = Registry.GetValue(@"HKEY_CURRENT_USER\SOFTWARE\Intel Corporation\WebImage\Config", "RemoveExtractedFiles", 1);
+                if (removeExtractedFiles != null)
                 {
-                    _removeExtractedFile = (int)RemoveExtractedFiles == 1;
+                    _removeExtractedFile = (int)removeExtractedFiles == 1;
                 }
             }
             catch (Exception ex)
