@@ -194,9 +194,9 @@ namespace Intel.IsoExtractor
         {
             _cancelWorkThread.Set();
         }
-        private DateTime _dt;
+        private DateTime _dtSpeedSample;
         private DateTime _dtSendProgress;
-        private UInt64 _oldValue;
+        private UInt64 _extractedAtSpeedSample;
         private double _speed;
         private double _eta;
         private double _speedAverage;
@@ -213,9 +213,9 @@ namespace Intel.IsoExtractor
                 using (FileStream fileStream = File.Open(_isoFile, FileMode.Open, FileAccess.Read))
                 {
                     CDReader iso = new CDReader(fileStream, true, true);
-                    _dt = DateTime.Now;
+                    _dtSpeedSample = DateTime.Now;
                     _dtSendProgress = DateTime.Now;
-                    _oldValue = 0;
+                    _extractedAtSpeedSample = 0;
                     _speed = 0;
                     _speedAverage = 0;
                     _eta = 0;
@@ -424,11 +424,11 @@ namespace Intel.IsoExtractor
             {
                 percent = 0;
             }
-            if ((DateTime.Now - _dt).TotalSeconds > 1)
+            if ((DateTime.Now - _dtSpeedSample).TotalSeconds > 1)
             {
                 // This is bytes per second since the last sample. It is recomputed at most once
                 // per second.
-                double currentSpeed = (extractedCount - _oldValue) / ((DateTime.Now - _dt).TotalSeconds);
+                double currentSpeed = (extractedCount - _extractedAtSpeedSample) / ((DateTime.Now - _dtSpeedSample).TotalSeconds);
                 if (_speed == 0)
                 {
                     _speed = currentSpeed;
@@ -437,8 +437,8 @@ namespace Intel.IsoExtractor
                 // MB/s and 6 MB/s give 8 MB/s.
                 _speedAverage = (_speed + currentSpeed) / 2;
                 _speed = currentSpeed;
-                _dt = DateTime.Now;
-                _oldValue = extractedCount;
+                _dtSpeedSample = DateTime.Now;
+                _extractedAtSpeedSample = extractedCount;
                 _eta = (_speedAverage != 0) ? ((_sizeOfArchiveContent - extractedCount) / _speedAverage) : 0;
             }
             // The UI is sent at most about three updates per second.
